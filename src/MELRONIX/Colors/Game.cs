@@ -1390,6 +1390,7 @@ namespace MELRONIX.Colors {
 
                         // tutorial is finished
                         data.tutorialCurrStep= Tutorial.TUTOR_STEPS.Length;
+                        PlayerData.savePlayerData( this.data, dataPath );
                     }
                     currState= State.MENU;
 
@@ -1744,6 +1745,7 @@ namespace MELRONIX.Colors {
                         data.currLevelUuids.Clear();
                         data.levelSolutions.Clear();
                         data.levelInfos.Clear();
+                        setTheme( Array.IndexOf( themes, theme ) );
                         PlayerData.savePlayerData( this.data, dataPath );
                     break;
 
