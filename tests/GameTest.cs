@@ -16,6 +16,8 @@ public abstract class GameTest : IDisposable {
 		UserConfig.ShowFPS = false;
 		UserConfig.TUTORIAL_SET_SOLVED = false;
 		UserConfig.APP_STARTSTATE = Game.State.MENU;
+		UserConfig.LOG_IAP = false;
+		Reign.InAppPurchaseAPI.Paid.Clear();
 		Directory.CreateDirectory(folder);
 		Start();
 	}

@@ -1,7 +1,7 @@
 // Stand-in for the Reign plug-in's platform services: banner and interstitial ads, in-app purchase,
 // the native message box and the store page. A plain stand-in with no network and no store: every
 // answer comes on a later frame, never inside the call. Purchases answer unpaid and restore nothing,
-// unless a test's own call to MarkPaid says the store charged for an item; the example never does.
+// unless a test's own call marks an item paid (InAppPurchaseAPI.Paid); the example never does.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -121,30 +121,23 @@ namespace Reign {
 
 	/** The store for the products Init was given. **/
 	public class InAppPurchaseAPI {
-		static HashSet<string> paid = new HashSet<string>();
+		/** For a test's own use only: the items (by full id) the store has charged for. Like a store
+		 * account it outlives restarts of the game; a consumable's mark is used up by one purchase. **/
+		public static readonly HashSet<string> Paid = new HashSet<string>();
 		internal InAppPurchaseID[] products;
 
-		static InAppPurchaseAPI() {
-			FrameLoop.Cleared += () => paid.Clear();
-		}
-
-		/** For a test's own call only: the store has charged for this item (by its full id). A
-		 * consumable's mark is used up by one purchase. **/
-		public static void MarkPaid(string inAppID) {
-			paid.Add(inAppID);
-		}
-
 		public void Buy(string inAppID, Action<string, bool> purchasedCallback) {
-			bool succeeded = paid.Contains(inAppID);
+			bool succeeded = Paid.Contains(inAppID);
+			Console.WriteLine("[store] buy " + inAppID + ": " + (succeeded ? "paid" : "not paid"));
 			if (products.Any(p => p.ID == inAppID && p.Type == InAppPurchaseTypes.Consumable)) {
-				paid.Remove(inAppID);
+				Paid.Remove(inAppID);
 			}
 			FrameLoop.Later(() => purchasedCallback(inAppID, succeeded));
 		}
 
 		/** Hands back each paid non-consumable. **/
 		public void Restore(Action<string, bool> restoreCallback) {
-			foreach (var product in products.Where(p => p.Type == InAppPurchaseTypes.NonConsumable && paid.Contains(p.ID))) {
+			foreach (var product in products.Where(p => p.Type == InAppPurchaseTypes.NonConsumable && Paid.Contains(p.ID))) {
 				FrameLoop.Later(() => restoreCallback(product.ID, true));
 			}
 		}
