@@ -70,15 +70,6 @@ public class ComponentTests {
 	}
 
 	[Fact]
-	public void HudFpsHidesItselfWhenTheCounterIsOff() {
-		var fps = new GameObject("FPS");
-		fps.AddComponent<Text>();
-		fps.AddComponent<HUDFPS>();
-		FrameLoop.Step();
-		Assert.False(fps.activeSelf);
-	}
-
-	[Fact]
 	public void AnimationFinishedSetsItsTrigger() {
 		var go = new GameObject("Anim");
 		var animator = go.AddComponent<Animator>();

@@ -183,6 +183,14 @@ public class GameTests : GameTest {
 	}
 
 	[Fact]
+	public void TheFpsCounterShowsOnlyWhenSwitchedOn() {
+		Assert.DoesNotContain("fps:", Status);
+		UserConfig.ShowFPS = true;
+		Start();
+		Assert.Contains("fps: 60.00 FPS", Status);
+	}
+
+	[Fact]
 	public void ResumeReleasesAHeldPress() {
 		TutorialDone();
 		Play(1);
