@@ -242,7 +242,6 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 	/** What the screen shows. **/
 	public string Status() {
 		var s = new StringBuilder();
-		var menu = game.menuScreen.GetComponent<Animator>();
 		string where = shown(game.mainMenu) ? "main menu" : shown(game.levelMenu) ? "level menu" : game.gameScreen.activeSelf ? "game" : "blank";
 		s.AppendFormat("screen: {0} (state {1}) | theme {2}, level {3} | undos {4} | banner {5}\n", where, State, Theme.name,
 			LevelIndex + 1, Data.undos, UnitySingletonPersistent<AdController>.Instance.IsBannerVisible() ? "shown" : "hidden");

@@ -49,7 +49,7 @@ namespace Reign {
 	}
 
 	public enum InterstitialAdAPIs { AdMob }
-	public enum InterstitialAdEvents { Cached, Shown, Clicked, Destroyed, FailedToReceive }
+	public enum InterstitialAdEvents { Cached, Shown, Destroyed, FailedToReceive }
 
 	public class InterstitialAdDesc {
 		public InterstitialAdAPIs WP8_AdAPI, iOS_AdAPI, Android_AdAPI;
