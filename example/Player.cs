@@ -1,6 +1,5 @@
-// What the Unity player does for the game: holds the scene, runs the frames, plays the few
-// animation clips that move screens in and out, turns typed commands into touches, keys and
-// clicks, and prints what the screen shows.
+// What the Unity player does for the game: holds the scene, runs the frames, turns typed commands
+// into touches, keys and clicks, and prints what the screen shows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +30,6 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 	public Scene scene;
 	public Game game;
 	GameObject pressed;
-	int infoPage = 1;
 
 	/** Clears the world, builds the scene with the player file in that folder, and starts the game. **/
 	public Player(string dataFolder) {
@@ -39,7 +37,7 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 		Application.persistentDataPath = dataFolder;
 		scene = new Scene();
 		game = scene.game;
-		frames(1f);
+		FrameLoop.Run(1f);
 	}
 
 	public string DataFile { get { return Application.persistentDataPath + "/playerInfo.data"; } }
@@ -55,37 +53,6 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 			Data.currLevelUuids.TryGetValue(Theme.id, out id);
 			return Array.FindIndex(Theme.levels, l => l.id == id);
 		}
-	}
-
-	void frames(float seconds) {
-		for (float t = 0f; t < seconds; t += 1f / 60f) {
-			FrameLoop.Step();
-			animate();
-		}
-	}
-
-	void frame() {
-		frames(1f / 60f);
-	}
-
-	/** The clips of the scene's animators: menus slide in and out, the popup and the grats box show. **/
-	void animate() {
-		var menu = game.menuScreen.GetComponent<Animator>();
-		place(game.mainMenu, !menu.GetBool("LevelMenu") && !menu.GetBool("InGame"));
-		place(game.levelMenu, menu.GetBool("LevelMenu"));
-		place(game.popup, game.tutorialPopupScreen.GetComponent<Animator>().GetBool("Show"));
-		place(game.gratsBox, game.gameScreen.GetComponent<Animator>().GetBool("Grats"));
-		var info = game.infoScreen.GetComponent<Animator>();
-		foreach (var page in new[] { 1, 2 }) {
-			if (info.GetBool("content" + page)) {
-				info.ResetTrigger("content" + page);
-				infoPage = page;
-			}
-		}
-	}
-
-	static void place(GameObject go, bool onScreen) {
-		((RectTransform)go.transform).anchoredPosition = new Vector2(0f, onScreen ? 0f : -2f * Screen.height);
 	}
 
 	static bool shown(GameObject go) {
@@ -122,7 +89,7 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 		if (trigger) {
 			trigger.OnPointerDown(new PointerEventData(EventSystem.current) { position = point });
 		}
-		frame();
+		FrameLoop.Step();
 	}
 
 	/** The release goes to what was pressed; a button is clicked when the release is still on it. **/
@@ -131,13 +98,15 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 		var target = pressed ? pressed : handlerAt(point);
 		pressed = null;
 		var data = new PointerEventData(EventSystem.current) { position = point };
-		if (target && target.GetComponent<EventTrigger>()) {
-			target.GetComponent<EventTrigger>().OnPointerUp(data);
+		var trigger = target ? target.GetComponent<EventTrigger>() : null;
+		var button = target ? target.GetComponent<Button>() : null;
+		if (trigger) {
+			trigger.OnPointerUp(data);
 		}
-		if (target && target.GetComponent<Button>() && handlerAt(point) == target) {
-			target.GetComponent<Button>().OnPointerClick(data);
+		if (button && handlerAt(point) == target) {
+			button.OnPointerClick(data);
 		}
-		frame();
+		FrameLoop.Step();
 	}
 
 	void tap(Vector2 point) {
@@ -185,10 +154,10 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 			case "tap":
 			case "down":
 			case "up": {
-				if (Field<int>("grid") == 0 || !(handlerAt(cell(args[0], args[1])) ?? pressed)) {
+				var point = Field<int>("grid") == 0 ? new Vector2(-1f, -1f) : cell(args[0], args[1]);
+				if (!(handlerAt(point) ?? pressed)) {
 					return "no plate there on the screen";
 				}
-				var point = cell(args[0], args[1]);
 				if (words[0] != "up") {
 					press(point);
 				}
@@ -216,7 +185,7 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 				break;
 			case "escape":
 				Input.SetKeyUp(KeyCode.Escape);
-				frame();
+				FrameLoop.Step();
 				break;
 			case "ok":
 			case "cancel":
@@ -230,12 +199,12 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 				FrameLoop.Pause(words[0] == "pause");
 				break;
 			case "wait":
-				frames(float.Parse(args[0]));
+				FrameLoop.Run(float.Parse(args[0]));
 				return null;
 			default:
 				return Help;
 		}
-		frames(1.5f);
+		FrameLoop.Run(1.5f);
 		return null;
 	}
 
@@ -268,7 +237,7 @@ ran out of swaps outside its row, [ ] the plates a tutorial step points at.";
 		var overlay = (RectTransform)game.overlayMenu.transform;
 		if (game.overlayMenu.activeSelf && overlay.anchoredPosition.x > -Screen.width / 2) {
 			if (game.infoScreen.activeSelf) {
-				s.AppendFormat("overlay: info, page {0} ({1})\n", infoPage, game.infoScreen.transform.Find("Content1/VersionText").GetComponent<Text>().text);
+				s.AppendFormat("overlay: info, page {0} ({1})\n", scene.clips.infoPage, game.infoScreen.transform.Find("Content1/VersionText").GetComponent<Text>().text);
 			} else if (game.settingsScreen.activeSelf) {
 				s.AppendFormat("overlay: settings | sound {0} | music {1}\n", game.settingsSoundButton.sprite.name, game.settingsMusicButton.sprite.name);
 			} else if (game.iapScreen.activeSelf) {

@@ -10,8 +10,35 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
+/** The clips of the scene's animators, run by the frames as Unity runs them: the menus slide in
+ * and out, the tutorial popup and the grats box show, the info screen turns its page. **/
+public class Clips : MonoBehaviour {
+	public Game game;
+	public int infoPage = 1;
+
+	void Update() {
+		var menu = game.menuScreen.GetComponent<Animator>();
+		place(game.mainMenu, !menu.GetBool("LevelMenu") && !menu.GetBool("InGame"));
+		place(game.levelMenu, menu.GetBool("LevelMenu"));
+		place(game.popup, game.tutorialPopupScreen.GetComponent<Animator>().GetBool("Show"));
+		place(game.gratsBox, game.gameScreen.GetComponent<Animator>().GetBool("Grats"));
+		var info = game.infoScreen.GetComponent<Animator>();
+		foreach (var page in new[] { 1, 2 }) {
+			if (info.GetBool("content" + page)) {
+				info.ResetTrigger("content" + page);
+				infoPage = page;
+			}
+		}
+	}
+
+	static void place(GameObject go, bool onScreen) {
+		((RectTransform)go.transform).anchoredPosition = new Vector2(0f, onScreen ? 0f : -2f * Screen.height);
+	}
+}
+
 public class Scene {
 	public Game game;
+	public Clips clips;
 	public Dictionary<string, List<Button>> buttons = new Dictionary<string, List<Button>>();
 
 	public Scene() {
@@ -20,6 +47,8 @@ public class Scene {
 		audio.musicPlaylists.Add(new MasterAudio.Playlist { playlistName = "playlist" });
 		new GameObject("PlaylistController").AddComponent<PlaylistController>();
 		game = new GameObject("Game").AddComponent<Game>();
+		clips = new GameObject("Clips").AddComponent<Clips>();
+		clips.game = game;
 
 		var canvas = new GameObject("Canvas");
 		game.canvas = canvas.AddComponent<Canvas>();
