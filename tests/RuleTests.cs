@@ -1,5 +1,6 @@
 using System.Linq;
 using MELRONIX.Colors;
+using UnityEngine;
 using Xunit;
 
 /** The rules the jobs rest on. **/
@@ -19,6 +20,17 @@ public class RuleTests : GameTest {
 		Do(Tap(a), Tap(apart), Tap(spent));
 		Assert.Equal(before, Board);
 		Assert.Null(player.Field<Tile>("clickedSecond"));
+	}
+
+	[Fact]
+	public void APressedPlateHighlightsItsDestinationRow() {
+		var tile = Tiles.First(t => t.steps > 0);
+		Do("down " + tile.row + " " + tile.col);
+		foreach (var side in new[] { player.game.highlighterLeft, player.game.highlighterRight }) {
+			var lit = (RectTransform)side.GetComponentsInChildren<Animator>(true).Single(a => a.GetBool("Highlight")).transform;
+			Assert.Equal(tile.destRow / 3f, lit.anchorMin.y, 3);
+			Assert.Equal((tile.destRow + 1) / 3f, lit.anchorMax.y, 3);
+		}
 	}
 
 	[Fact]

@@ -1181,14 +1181,13 @@ namespace MELRONIX.Colors {
                         animateTile( clickedTile.button, clickedIdx, true );
                         if( clickedFirst != clickedTile ) {
                             clickedFirst= clickedTile;
-                            // The animator index grid-1-destRow picks the highlighter for the
-                            // first tile's destination row. This works only if the animators come
-                            // back in the same order as the slots positioned in enterLevel.
-                            highlighterLeft.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].SetTrigger( "Highlight" );
-                            highlighterRight.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].SetTrigger( "Highlight" );
+                            // Highlighter slot 6-destRow is the one enterLevel placed at the
+                            // first tile's destination row.
+                            highlighterLeft.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].SetTrigger( "Highlight" );
+                            highlighterRight.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].SetTrigger( "Highlight" );
 
-                            highlighterLeft.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].ResetTrigger( "Cancel" );
-                            highlighterRight.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].ResetTrigger( "Cancel" );
+                            highlighterLeft.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].ResetTrigger( "Cancel" );
+                            highlighterRight.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].ResetTrigger( "Cancel" );
                         } else { // cancelled first selection
                             clickedFirst= null;
                         }
@@ -1267,8 +1266,8 @@ namespace MELRONIX.Colors {
                         this.clickedFirst!=null && ( this.clickedFirst.row == clickedTile.row || this.clickedFirst.col == clickedTile.col ) ) {
 
                         // decrease steps for every touch
-                        this.highlighterLeft.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].SetTrigger( "Cancel" );
-                        this.highlighterRight.GetComponentsInChildren<Animator>(true)[grid-1-clickedFirst.destRow].SetTrigger( "Cancel" );
+                        this.highlighterLeft.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].SetTrigger( "Cancel" );
+                        this.highlighterRight.GetComponentsInChildren<Animator>(true)[6-clickedFirst.destRow].SetTrigger( "Cancel" );
                         // Steps are spent before the move is pushed and animated. Undo gives back
                         // one step to each tile.
                         clickedFirst.steps--;
