@@ -156,6 +156,10 @@ public class GameTests : GameTest {
 		var first = player.Theme.levels[0].tiles;
 		Do("level 1");
 		Assert.Equal(first.Select(t => t.steps), Tiles.Select(t => t.steps));
+		// A reset in another theme, then the tutorial left through Menu: the first theme still plays.
+		Do("click Menu", "click MenuPlay", "click LevelSelectTheme01", "click LevelSelectBack", "click MenuSettings", "click MenuResetgame",
+			"click MenuClose", "click MenuHelp", "click Menu", "click MenuPlay", "level 1");
+		Assert.Equal("GAME", player.State);
 	}
 
 	[Fact]

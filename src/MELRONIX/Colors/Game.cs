@@ -1386,6 +1386,10 @@ namespace MELRONIX.Colors {
                         // set first theme (its definition in data file should be above tutorial theme)
                         theme= themes[0];
                         data.currThemeUuid= theme.id;
+                        // A reset in the settings may have dropped the first theme's saved level.
+                        if( !data.currLevelUuids.ContainsKey( data.currThemeUuid ) ) {
+                            data.currLevelUuids[ data.currThemeUuid ]= theme.levels[0].id;
+                        }
 
                         // tutorial is finished
                         data.tutorialCurrStep= Tutorial.TUTOR_STEPS.Length;
