@@ -84,11 +84,11 @@ public class AdController : UnitySingletonPersistent<AdController>
 	}
 
 	public void HideBanner(){
-		bannerAd.Visible = false;
+		if (bannerAd != null) bannerAd.Visible = false;
 	}
 
 	public bool IsBannerVisible(){
-		return bannerAd.Visible;
+		return bannerAd != null && bannerAd.Visible;
 	}
 
 	private void initBanner(bool visible, bool testing)

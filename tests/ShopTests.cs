@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using MELRONIX.Colors;
 using Reign;
 using UnityEngine;
@@ -82,6 +83,10 @@ public class ShopTests : GameTest {
 		Play(1);
 		Assert.True(Ads.IsBannerVisible());
 		Do("click Menu");
+		Assert.False(Ads.IsBannerVisible());
+		// Before Initialize there is no banner to hide.
+		typeof(AdController).GetField("bannerAd", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		Ads.HideBanner();
 		Assert.False(Ads.IsBannerVisible());
 	}
 
