@@ -40,8 +40,7 @@ namespace Newtonsoft.Json.Utilities {
 
             lock (_lock) {
                 if (_store == null) {
-                    _store = new Dictionary<TKey, TValue>();
-                    _store[key] = value;
+                    _store = new Dictionary<TKey, TValue> { { key, value } };
                     return value;
                 } else {
                     // double check locking
