@@ -45,10 +45,9 @@ public class HUDFPS : MonoBehaviour
     void Update()
     {
         // Count down left time.
-        timeleft -= Time.deltaTime;
-        // Time.timeScale / deltaTime is the instantaneous rate scaled by time scale, so at
-        // timeScale 0.5 and 60 real frames a second each sample is 30.
-        accum += Time.timeScale / Time.deltaTime;
+        timeleft -= Time.unscaledDeltaTime;
+        // The real frame time, so a time scale of 0 (a pause) neither stops the count nor gives 0/0.
+        accum += 1.0f / Time.unscaledDeltaTime;
         ++frames;
 
         // time to display info.

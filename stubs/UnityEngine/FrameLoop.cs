@@ -149,6 +149,7 @@ namespace UnityEngine {
 
 	public static class Time {
 		public static float deltaTime { get; internal set; } = 1f / 60f;
+		public static float unscaledDeltaTime { get { return 1f / 60f; } }
 		public static float time { get; internal set; }
 		public static float timeScale { get; set; } = 1f;
 	}
