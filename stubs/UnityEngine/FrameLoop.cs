@@ -14,7 +14,7 @@ namespace UnityEngine {
 			public float due;
 		}
 
-		internal class Routine {
+		internal class Routine : Coroutine {
 			public MonoBehaviour owner;
 			public IEnumerator steps;
 			int frame;
@@ -29,6 +29,10 @@ namespace UnityEngine {
 					resumeAt = wait != null ? Time.time + wait.seconds : 0f;
 					routines.Add(this);
 				}
+			}
+
+			public void stop() {
+				routines.Remove(this);
 			}
 
 			public bool due { get { return FrameLoop.frame >= frame && Time.time >= resumeAt; } }

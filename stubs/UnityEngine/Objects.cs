@@ -190,12 +190,14 @@ namespace UnityEngine {
 			FrameLoop.invokes.Add(new FrameLoop.Call { owner = this, method = methodName, due = Time.time + time });
 		}
 
-		public void StartCoroutine(IEnumerator routine) {
-			new FrameLoop.Routine { owner = this, steps = routine }.advance();
+		public Coroutine StartCoroutine(IEnumerator routine) {
+			var started = new FrameLoop.Routine { owner = this, steps = routine };
+			started.advance();
+			return started;
 		}
 
-		/** Stops only coroutines started by this name; this project starts none by name. **/
-		public void StopCoroutine(string methodName) {
+		public void StopCoroutine(Coroutine routine) {
+			((FrameLoop.Routine)routine).stop();
 		}
 
 		internal override Component clone() {

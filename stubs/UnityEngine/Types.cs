@@ -209,6 +209,9 @@ namespace UnityEngine {
 
 	public class CanvasGroup : Component { }
 
+	/** The handle StartCoroutine gives back, for StopCoroutine. **/
+	public class Coroutine { }
+
 	public class WaitForSeconds {
 		internal float seconds;
 

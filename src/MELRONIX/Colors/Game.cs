@@ -125,6 +125,7 @@ namespace MELRONIX.Colors {
         Tile clickedSecond = null;
         Stack<Util.Tuple<Tile, Tile>> moves = new Stack< Util.Tuple<Tile, Tile> > ();
         bool isSwapping = false;
+        Coroutine swapRoutine = null;
         bool hasLost = false;
         bool isPointerDown = false;
         int tutorialCurrPopup = 0;
@@ -928,7 +929,8 @@ namespace MELRONIX.Colors {
         }
 
         void leaveLevel() {
-            StopCoroutine( "swapTiles" );
+            // swapTiles is started from its enumerator, so it is stopped by the handle, not by name.
+            if( swapRoutine != null ) StopCoroutine( swapRoutine );
             foreach( Tile tile in tiles ) {
                 Destroy( tile.button );
             }
@@ -1276,7 +1278,7 @@ namespace MELRONIX.Colors {
                         // store for undo
                         moves.Push( new Util.Tuple<Tile, Tile>( clickedFirst, clickedSecond ) );
 
-                        StartCoroutine( swapTiles( clickedFirst, clickedSecond, 0.2f ) );
+                        swapRoutine= StartCoroutine( swapTiles( clickedFirst, clickedSecond, 0.2f ) );
                         // The selection is cleared right away. isSwapping then blocks new presses
                         // until the coroutine ends.
                         clickedFirst= null;
@@ -1465,7 +1467,7 @@ namespace MELRONIX.Colors {
 
                             // The same coroutine reverses the move because it swaps the pair's
                             // logical positions.
-                            StartCoroutine( swapTiles( move.first, move.second, 0.2f ) );
+                            swapRoutine= StartCoroutine( swapTiles( move.first, move.second, 0.2f ) );
                         }
                     } else {
                         // purchase undos
