@@ -1059,14 +1059,17 @@ namespace MELRONIX.Colors {
                         // save solved
                         string currLevelUuid= data.currLevelUuids[data.currThemeUuid];
                         data.levelInfos[ currLevelUuid ]= LevelInfo.SOLVED;
-                        // The stack enumerates newest move first. The indices use each tile's
-                        // row/col as it is now, after all swaps, not where the tile stood when the
-                        // move was made.
+                        // The stack enumerates newest move first. Walking back from the final
+                        // positions, each move's two tiles stood where the other stands after it;
+                        // the moves are saved oldest first.
+                        Dictionary<Tile, int> at= tiles.ToDictionary( tile => tile, tile => tile.row*grid + tile.col );
                         data.levelSolutions[currLevelUuid]= moves.ToList().Select(move => {
-                            int srcIdx= move.first.row*grid + move.first.col;
-                            int dstIdx= move.second.row*grid + move.second.col;
+                            int srcIdx= at[move.second];
+                            int dstIdx= at[move.first];
+                            at[move.first]= srcIdx;
+                            at[move.second]= dstIdx;
                             return new Util.Tuple<int,int>(srcIdx,dstIdx);
-                        }).ToList();
+                        }).Reverse().ToList();
                         PlayerData.savePlayerData( this.data, dataPath );
 
                         
