@@ -1831,10 +1831,10 @@ namespace MELRONIX.Colors {
 
         /// <summary>
         /// Only the first active touch is read, and its position comes from Input.mousePosition.
-        /// Returns null when there is no touch.
+        /// With no touch (a mouse click) it is the mouse position with state 0.
         /// </summary>
         InputResult2D getInputPos() {
-            InputResult2D result= null;
+            InputResult2D result= new InputResult2D( Input.mousePosition, 0 );
             if( Input.touchCount > 0 ) {
                 foreach( Touch touchHoriSnap in Input.touches ) {
                     Vector2 guiPos= Input.mousePosition;
@@ -1997,9 +1997,9 @@ namespace MELRONIX.Colors {
             } else {
                 LevelSelectButton[] buttons= FindObjectsOfType<LevelSelectButton>();
                 for( int i= 0; i < buttons.Length; i++ ) {
-                    // The colour row is taken from the button's position in the array
-                    // FindObjectsOfType returns.
-                    int r= ( i % (dim*dim) ) / dim;
+                    // The colour row is the button's row on its page, as in the first build;
+                    // FindObjectsOfType returns the buttons in no set order.
+                    int r= ( buttons[i].index % (dim*dim) ) / dim;
 
                     int lvlIdx= buttons[i].index;
                     Text text= buttons[i].gameObject.GetComponentInChildren<Text>();
