@@ -503,23 +503,23 @@ namespace MELRONIX.Colors {
             float bottomHeightAbs= 64f;
             float horiBtnHeigt= 30f;
             // calc quadratic area in the middle
-            float tileSize= (float)Screen.height - topHeightAbs - bottomHeightAbs - adHeight;
+            float tileSize= Screen.height - topHeightAbs - bottomHeightAbs - adHeight;
             if( tileSize > Screen.width - (2.0f * horiBtnHeigt) ) {
                 tileSize= Screen.width - (2.0f * horiBtnHeigt);
-                float remaining= (float)(Screen.height - topHeightAbs - bottomHeightAbs - adHeight - tileSize) / 2.0f;
+                float remaining= (Screen.height - topHeightAbs - bottomHeightAbs - adHeight - tileSize) / 2.0f;
                 topHeightAbs+= remaining;
                 bottomHeightAbs+= remaining;
             } else {
                 // On wide screens the board takes the full height left over, and the side columns
                 // share the spare width equally.
-                horiBtnHeigt= (float)(Screen.width - tileSize) / 2.0f;
+                horiBtnHeigt= (Screen.width - tileSize) / 2.0f;
             }
 
             // Pixel sizes are turned into fractions of the screen for use as anchors.
-            float topHeight= topHeightAbs / (float)Screen.height;
-            float bottomHeight= bottomHeightAbs / (float)Screen.height;
-            float adHeightRel= adHeight / (float)Screen.height ;
-            float horiBtnWidth= horiBtnHeigt / (float)Screen.width;
+            float topHeight= topHeightAbs / Screen.height;
+            float bottomHeight= bottomHeightAbs / Screen.height;
+            float adHeightRel= adHeight / Screen.height ;
+            float horiBtnWidth= horiBtnHeigt / Screen.width;
 
             // top
             rtTopPanel.anchorMin= new Vector2( 0.0f, 1.0f-topHeight );
@@ -756,7 +756,7 @@ namespace MELRONIX.Colors {
             if( grid > 3 ) {
                 // This equals 0.33333 * grid, so the icon grows with the grid. Grid 5 gives about
                 // 1.67 and grid 7 about 2.33. Grids of 3 or less keep the prefab's scale.
-                float iconScale= 0.33333f / ( 1.0f / (float)grid );
+                float iconScale= 0.33333f / ( 1.0f / grid );
                 tileGO.transform.Find("IconHolder").localScale= new Vector3( iconScale, iconScale, 1.0f );
             }
         }
@@ -1628,7 +1628,7 @@ namespace MELRONIX.Colors {
 
                         // Picks the 3x3 page of the next playable level. If the last unlocked
                         // index is 8, next is 9, so page 1.
-                        int idx= (int)Math.Floor( (double)((this.getLastUnlockedLevelIndex()+1) / 9.0f) );
+                        int idx= (int)Math.Floor( (this.getLastUnlockedLevelIndex()+1) / 9.0f );
                         levelSelectScroller.GetComponent<ScrollSnap>().scrollTo( idx );
                     }
 
@@ -1951,7 +1951,7 @@ namespace MELRONIX.Colors {
             float size= 1f/dim;
             int levelsPerSceen= dim*dim;
             // Nine buttons per page. 20 levels need ceil(20/9) = 3 pages.
-            int screens= Mathf.CeilToInt( (float)this.theme.levels.Length / (float)levelsPerSceen );
+            int screens= Mathf.CeilToInt( (float)this.theme.levels.Length / levelsPerSceen );
             levelSelectScroller.GetComponent<ScrollSnap>().screens= screens;
             int lastUnlockedLevel= this.getLastUnlockedLevelIndex();
             // Buttons are built only on the first call. Later calls only recolour and relabel the
@@ -1965,7 +1965,7 @@ namespace MELRONIX.Colors {
                 for( int s= 0; s < screens; s++ ) {
                     GameObject newLevelSelectGrid= Instantiate( levelSelectGridPrefab ) as GameObject;
                     newLevelSelectGrid.transform.SetParent( levelSelectGrids.transform );
-                    newLevelSelectGrid.GetComponent<RectTransform>().localScale= new Vector3( 1.0f/(float)screens, 1.0f, 1.0f );
+                    newLevelSelectGrid.GetComponent<RectTransform>().localScale= new Vector3( 1.0f/screens, 1.0f, 1.0f );
 
                     for( int b= 0; b < levelsPerSceen; b++ ) {
                             int l= s*levelsPerSceen + b;
@@ -2021,7 +2021,7 @@ namespace MELRONIX.Colors {
             }
 
             // set screen slide to just unlocked level screen               
-            int l1= (int)Math.Floor( (double)((float)(this.getLastUnlockedLevelIndex()+1) / (float)levelsPerSceen) );
+            int l1= (int)Math.Floor( (float)(this.getLastUnlockedLevelIndex()+1) / levelsPerSceen );
             levelSelectScroller.GetComponent<ScrollSnap>().scrollTo( l1 );
         }
         #endregion // USER_INPUT
