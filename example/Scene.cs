@@ -157,7 +157,6 @@ public class Scene {
 		}
 		game.adPanel = make("AdPanel", gameScreen.transform);
 		game.tilesCurtain = make("TilesCurtain", gameScreen.transform);
-		game.tilesCurtain.AddComponent<CanvasGroup>();
 		game.gratsBox = screen("GratsBox", gameScreen.transform, 0.1f, 0.35f, 0.9f, 0.65f);
 		label("GratsText", game.gratsBox.transform, 0f, 0.5f, 1f, 1f);
 		button("LevelDone", game.gratsBox.transform, 0.3f, 0.1f, 0.7f, 0.4f);

@@ -56,8 +56,7 @@ public class HUDFPS : MonoBehaviour
             // Mean of the per-frame samples over the interval; frames is at least 1 here because
             // it was incremented above.
             var fps = accum / frames;
-            string format = System.String.Format("{0:F2} FPS", fps);
-            guiText.text = format;
+            guiText.text = System.String.Format("{0:F2} FPS", fps);
 
             timeleft = updateInterval;
             accum = 0.0f;

@@ -207,8 +207,6 @@ namespace UnityEngine {
 
 	public class Canvas : Behaviour { }
 
-	public class CanvasGroup : Component { }
-
 	/** The handle StartCoroutine gives back, for StopCoroutine. **/
 	public class Coroutine { }
 

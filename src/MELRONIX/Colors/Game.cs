@@ -267,9 +267,7 @@ namespace MELRONIX.Colors {
             this.undos3Text.text= string.Format( "+{0} undos", 1000 );
 
             // make the overlay menu invisible to user
-            CanvasGroup curtain = this.tilesCurtain.GetComponent<CanvasGroup>();
             this.tilesCurtain.SetActive( false );
-            curtain.gameObject.SetActive( false );
 
             RectTransform rtOverlayMenu= this.overlayMenu.GetComponent<RectTransform>();
             // The overlay starts one screen width to the left. showScreen tweens it to zero and
@@ -359,7 +357,7 @@ namespace MELRONIX.Colors {
                     break;
             }
 
-            headphonesText.GetComponent<Text>().color= Config.MENU_HEADPHONES_FONT_COLOR;
+            headphonesText.color= Config.MENU_HEADPHONES_FONT_COLOR;
             Text txtTitle= titleButton.GetComponentInChildren<Text>();
             txtTitle.text= "Garden Puzzle";
             titleButton.GetComponentInChildren<Text>().color= Config.MENU_TITLE_FONT_COLOR;
@@ -477,8 +475,7 @@ namespace MELRONIX.Colors {
             updateTilesLayout( topPanel, leftPanel, tilesPanel, rightPanel, bottomPanel, adPanel, topPalette, bottomPalette, data.noads );
 
             // switch to first tutorial step
-            var Tutorial_Popup= Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup];
-            Tutorial_Popup( this.popup, this.tutorialPopupScreen.GetComponent<Animator>(), illustrationTextures[this.tutorialCurrPopup] );
+            Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup]( this.popup, this.tutorialPopupScreen.GetComponent<Animator>(), illustrationTextures[this.tutorialCurrPopup] );
         }
 
         private void Game_SongChanged( string newSongName ) {
@@ -1246,8 +1243,7 @@ namespace MELRONIX.Colors {
 
                     // tutorialCurrStep was incremented just above, so it must stay below
                     // TUTOR_STEPS.Length here.
-                    var Tutorial_STEPS= Tutorial.TUTOR_STEPS[this.tutorialCurrStep];
-                    tutorialTileToClick= Tutorial_STEPS( this.hintbox, this.infobox, this.hand, showTiles,
+                    tutorialTileToClick= Tutorial.TUTOR_STEPS[this.tutorialCurrStep]( this.hintbox, this.infobox, this.hand, showTiles,
                         this.undoHintbox, this.showHintbox, this.undoButton.gameObject, this.showButton );
 
                     // prepare undo button
@@ -1340,8 +1336,7 @@ namespace MELRONIX.Colors {
                             Util.log( String.Format( "tutorialCurrStep={0} tutorialCurrPopup={1}", this.tutorialCurrStep, this.tutorialCurrPopup ), UserConfig.LOG_TUTORIAL );
 
                             if( this.tutorialCurrPopup < Tutorial.TUTORIAL_POPUPS.Length ) {
-                                var Tutorial_POPUPS= Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup];
-                                Tutorial_POPUPS( this.popup,
+                                Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup]( this.popup,
                                     this.tutorialPopupScreen.GetComponent<Animator>(),
                                     illustrationTextures[this.tutorialCurrPopup] );
                             }
@@ -1414,8 +1409,7 @@ namespace MELRONIX.Colors {
                         tutorialCurrStep++;
                         Util.log( String.Format( "tutorialCurrStep={0} tutorialCurrPopup={1}", this.tutorialCurrStep, this.tutorialCurrPopup ), UserConfig.LOG_TUTORIAL );
 
-                        var Tutorial_STEPS= Tutorial.TUTOR_STEPS[this.tutorialCurrStep];
-                        tutorialTileToClick= Tutorial_STEPS( this.hintbox, this.infobox, this.hand, showTiles,
+                        tutorialTileToClick= Tutorial.TUTOR_STEPS[this.tutorialCurrStep]( this.hintbox, this.infobox, this.hand, showTiles,
                             this.undoHintbox, this.showHintbox, this.undoButton.gameObject, this.showButton );
 
                         // prepare palette button
@@ -1570,8 +1564,7 @@ namespace MELRONIX.Colors {
                         Util.log( String.Format( "tutorialCurrStep={0} tutorialCurrPopup={1}", this.tutorialCurrStep, this.tutorialCurrPopup ), UserConfig.LOG_TUTORIAL );
 
                         if( this.tutorialCurrPopup < Tutorial.TUTORIAL_POPUPS.Length ) {
-                            var Tutorial_POPUPS= Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup];
-                            Tutorial_POPUPS( this.popup, this.tutorialPopupScreen.GetComponent<Animator>(),
+                            Tutorial.TUTORIAL_POPUPS[this.tutorialCurrPopup]( this.popup, this.tutorialPopupScreen.GetComponent<Animator>(),
                                 illustrationTextures[this.tutorialCurrPopup] );
                         } else {
                             Util.log( "tutorial end", UserConfig.LOG_TUTORIAL );
@@ -1795,8 +1788,7 @@ namespace MELRONIX.Colors {
                     if( tutorialCurrStep == -1 ) {
                         tutorialTileToClick= Tutorial.tutorForeplay( tiles, showTiles, OnPointerDownTile, OnPointerUpTile, this.hand );
                     } else if( this.tutorialCurrStep < Tutorial.TUTOR_STEPS.Length ) {
-                        var Tutorial_STEPS= Tutorial.TUTOR_STEPS[this.tutorialCurrStep];
-                        tutorialTileToClick= Tutorial_STEPS( this.hintbox, this.infobox, this.hand, showTiles,
+                        tutorialTileToClick= Tutorial.TUTOR_STEPS[this.tutorialCurrStep]( this.hintbox, this.infobox, this.hand, showTiles,
                             this.undoHintbox, this.showHintbox, this.undoButton.gameObject, this.showButton );
                     }
                 }
