@@ -1164,9 +1164,9 @@ namespace MELRONIX.Colors {
         /// <summary>
         /// Below UI button pressed
         /// </summary>
-        /// <param name="a"></param>
+        /// <param name="eventData"></param>
         /// <param name="clickedTile"></param>
-        void OnPointerDownTile( BaseEventData a, Tile clickedTile ) {
+        void OnPointerDownTile( BaseEventData eventData, Tile clickedTile ) {
             // When the tutorial expects the palette button, tile presses are ignored.
             if( currState == State.TUTORIAL && tutorialTileToClick.first == -1 && tutorialTileToClick.second == 2 ) {
                 return;
@@ -1220,7 +1220,7 @@ namespace MELRONIX.Colors {
             }
         }
 
-        void OnPointerUpTile( BaseEventData a, Tile clickedTile ) {
+        void OnPointerUpTile( BaseEventData eventData, Tile clickedTile ) {
             // clickedTile can be null when called from OnApplicationPause with no selection.
             if( isSwapping || hasLost || clickedTile == null ) { return; }
 
@@ -1234,7 +1234,6 @@ namespace MELRONIX.Colors {
                 // tutorial click forcing
                 if( currState == State.TUTORIAL &&
                     tutorialTileToClick.first != -1 && tutorialTileToClick.second != -1 &&
-                    tutorialTileToClick.first != -1 && 
                     clickedTile.row == tutorialTileToClick.first && clickedTile.col == tutorialTileToClick.second ) {
                     
                     tutorialCurrStep++;
@@ -1292,7 +1291,7 @@ namespace MELRONIX.Colors {
 
 
 
-        void OnPointerDownButton( BaseEventData a, string action ) {
+        void OnPointerDownButton( BaseEventData eventData, string action ) {
             switch( action ) {
                 case "ShowPalette": {
                     // isPointerDown lets OnApplicationPause release the palette if the app is
@@ -1311,7 +1310,7 @@ namespace MELRONIX.Colors {
             }
         }
 
-        void OnPointerUpButton( BaseEventData a, string action ) {
+        void OnPointerUpButton( BaseEventData eventData, string action ) {
             switch( action ) {
                 case "ShowPalette":
                     isPointerDown= false;
@@ -1828,17 +1827,17 @@ namespace MELRONIX.Colors {
         InputResult2D getInputPos() {
             InputResult2D result= new InputResult2D( Input.mousePosition, 0 );
             if( Input.touchCount > 0 ) {
-                foreach( Touch touchHoriSnap in Input.touches ) {
+                foreach( Touch touch in Input.touches ) {
                     Vector2 guiPos= Input.mousePosition;
 
                     int state= 0;
-                    if( touchHoriSnap.phase == TouchPhase.Began )
+                    if( touch.phase == TouchPhase.Began )
                         state= 1;
-                    if( touchHoriSnap.phase == TouchPhase.Moved || touchHoriSnap.phase == TouchPhase.Stationary )
+                    if( touch.phase == TouchPhase.Moved || touch.phase == TouchPhase.Stationary )
                         state= 2;
-                    if( touchHoriSnap.phase == TouchPhase.Ended )
+                    if( touch.phase == TouchPhase.Ended )
                         state= 3;
-                    if( touchHoriSnap.phase == TouchPhase.Canceled )
+                    if( touch.phase == TouchPhase.Canceled )
                         state= 4;
                     result= new InputResult2D( guiPos, state );
                     break;

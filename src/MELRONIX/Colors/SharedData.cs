@@ -22,15 +22,8 @@ namespace MELRONIX.Colors {
 		public int destRow;
 		public GameObject button;
 
-		/// <summary>
-		/// The base constructor already sets row, col and steps; assigning them again here changes
-		/// nothing.
-		/// </summary>
 		public Tile(int row, int col, int steps, int destRow, GameObject button)
 			: base(row, col, steps) {
-			this.row = row;
-			this.col = col;
-			this.steps = steps;
 			this.destRow = destRow;
 			this.button = button;
 		}
