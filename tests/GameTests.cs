@@ -5,7 +5,7 @@ using Reign;
 using UnityEngine;
 using Xunit;
 
-/** One test for each job, through the example's scene as a user drives it. **/
+/** One test for each thing the game does, through the example's scene as a user drives it. **/
 public class GameTests : GameTest {
 	[Fact]
 	public void StartLoadsThemesAndShowsTheMainMenu() {

@@ -3,7 +3,7 @@ using MELRONIX.Colors;
 using UnityEngine;
 using Xunit;
 
-/** The rules the jobs rest on. **/
+/** The rules the game rests on. **/
 public class RuleTests : GameTest {
 	public RuleTests() {
 		TutorialDone();
